@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class Level5GameController : BaseGameController
+{
+
+}

@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using System.Linq;
+using DG.Tweening;
+using UnityEngine.UI;
+using UnityEngine;
+
+public class Level5PageManager : BasePageManager
+{
+    public static Level5PageManager Instance;
+
+    public Level5UIController uiController;
+    public Level5GameController gameController;
+
+    protected override void Awake()
+    {
+        base.Awake();
+
+        Instance = this;
+
+        var l = new List<DynamicAsset>();
+        if (preloadDynamicAsset != null)
+        {
+            l.AddRange(preloadDynamicAsset);
+        }
+        l.AddRange(gameController.GetInitedDynamicAssets());
+        preloadDynamicAsset = l.ToArray();
+    }
+
+    protected override void Init()
+    {
+        gameController.Init();
+    }
+
+    protected override void OnLoadingRemoved()
+    {
+        ModuleManager.Instance.EnterModule("food1.0_core_giantdonutcake", false);
+
+        if (string.IsNullOrEmpty(sceneId) || GameManager.GetLockedById(LockType.Foods, sceneId))
+        {
+            PlayGame();
+        }
+        else
+        {
+            var l = uiController.ShowSceneLock(sceneId);
+            l.removed = PlayGame;
+        }
+    }
+
+    public override void PlayGame()
+    {
+        base.PlayGame();
+        uiController.StartCoroutine(uiController.ShowUIAnim());
+        gameController.NextStep();
+        GameManager.EnterFoodRecord();
+    }
+
+    protected override void OnUnlockLevels()
+    {
+        PlayGame();
+        if (gameController.currentStep)
+        {
+            gameController.currentStep.OnUnlockLevels();
+        }
+    }
+
+    protected override void OnUnlockContents()
+    {
+        if (gameController.currentStep)
+        {
+            gameController.currentStep.OnUnlockContents();
+        }
+    }
+}
