@@ -29,6 +29,7 @@ public class GameManager
         }
     }
 
+    public static void PlayRandomSound(params string[] sounds) { PlayRandomSound(sounds, 0); }
     public static void PlayRandomSound(string[] sounds,float delay=0)
     {
         if (sounds != null && sounds.Length > 0)

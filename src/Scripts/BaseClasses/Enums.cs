@@ -1,0 +1,3 @@
+public enum LockType { None, Foods, Decora }
+
+public enum StepTransition { None, FadeInOut }
