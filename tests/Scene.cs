@@ -11,6 +11,11 @@ public static class Scene
     {
         Host.Reset();
         PluginManager.Reset();
+        return MainCamera();
+    }
+
+    public static Camera MainCamera()
+    {
         var cam = new GameObject("Main Camera");
         cam.tag = "MainCamera";
         cam.transform.position = new Vector3(0, 0, -10);
@@ -68,6 +73,18 @@ public static class Scene
         ui.proBar.star4 = Add<Image>("star4", ui.proBar.transform);
         go.SetActive(true);
         return ui;
+    }
+
+    public static TPage Page<TPage>(BaseGameUIController ui, BaseGameController gc) where TPage : BasePageManager
+    {
+        var go = Make("PageManager");
+        go.SetActive(false);
+        var pm = go.AddComponent<TPage>();
+        typeof(TPage).GetField("uiController").SetValue(pm, ui);
+        typeof(TPage).GetField("gameController").SetValue(pm, gc);
+        gc.gameObject.SetActive(true);
+        go.SetActive(true);
+        return pm;
     }
 
     public static TGame Game<TGame>() where TGame : BaseGameController
