@@ -107,6 +107,7 @@ public class Level3Step4 : BaseStep
         AudioManager.Instance.PlaySoundEffect("VO/Let dye the donuts");
 
         colorBottleList.GetComponent<GraphicRaycaster>().enabled = true;
+        foreach (Transform child in smallBowlContainer) child.GetComponent<Collider2D>().enabled = true;
 
         gameController.ShowDragTip(new Vector3[] { Vector3.up * 2f, -Vector3.up }, 1.5f, LoopType.Restart);
     }
