@@ -161,7 +161,7 @@ public class ResManager
             asset.texture = ReadTexture(asset.path, asset.url);
             if (asset.type == AssetType.Sprite) asset.sprite = CreateSprite(asset.texture);
         }
-        m_Assets[key] = asset;
+        if (asset.path == AssetPath.StreamingAssets || File.Exists(FullPath(asset.path, asset.url))) m_Assets[key] = asset;
     }
 
     private void LoadAtlas(Asset asset)
