@@ -440,6 +440,7 @@ namespace UnityEngine
 
         internal static void Clear()
         {
+            foreach (var g in objects.ToArray()) if (!g.m_destroyed && g.m_transform.m_parent is null) DestroyNow(g);
             foreach (var g in objects) { g.m_destroyed = true; foreach (var c in g.m_components) c.m_destroyed = true; }
             foreach (var co in routines) co.done = true;
             objects.Clear(); behaviours.Clear(); routines.Clear(); invokes.Clear(); destroys.Clear();
