@@ -20,6 +20,10 @@ public class StartTests
         var launch = Scene.Add<LaunchManager>("LaunchManager");
         launch.cat = Scene.Make("cat", launch.transform).transform;
         launch.catWord = Scene.Make("catWord", launch.transform).transform;
+        launch.ios_full_version = "full_version";
+        launch.ios_all_foods = "all_foods";
+        launch.ios_all_decora = "all_decora";
+        launch.ios_no_ads = "no_ads";
 
         Host.Run(5f);
 
