@@ -41,7 +41,7 @@ public class DynamicAsset : MonoBehaviour
 
     void Start()
     {
-        if (autoLoad && !m_Inited && !string.IsNullOrEmpty(m_Url)) LoadSprite();
+        if (!m_Inited && !string.IsNullOrEmpty(m_Url)) LoadSprite();
     }
 
     public void LoadSprite()
