@@ -11,6 +11,7 @@ public static class Scene
     {
         Host.Reset();
         PluginManager.Reset();
+        ResManager.Instance.searchPath = AudioManager.Instance.searchPath = GameManager.ROOT_PATH;
         return MainCamera();
     }
 
