@@ -54,8 +54,6 @@ public class Level3PageManager : BasePageManager
 
   protected override void OnUnlockLevels()
   {
-    PlayGame();
-
     if (gameController.currentStep)
     {
       gameController.currentStep.OnUnlockLevels();

@@ -56,7 +56,6 @@ public class Level2PageManager : BasePageManager
 
     protected override void OnUnlockLevels()
     {
-        PlayGame();
         if (gameController.currentStep)
         {
             gameController.currentStep.OnUnlockLevels();

@@ -51,7 +51,6 @@ public class Level4PageManager : BasePageManager
 
     protected override void OnUnlockLevels()
     {
-        PlayGame();
         if (gameController.currentStep)
         {
             gameController.currentStep.OnUnlockLevels();
