@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -84,8 +83,7 @@ public class Level1StepTests
     static PathCollect Path(Transform parent, float x0, float y0, float x1, float y1)
     {
         var p = Scene.Make("path", parent).AddComponent<PathCollect>();
-        typeof(PathCollect).GetField("m_Path", BindingFlags.NonPublic | BindingFlags.Instance)
-            .SetValue(p, new[] { new Vector3(x0, y0), new Vector3(x1, y1) });
+        p.m_Path = new[] { new Vector3(x0, y0), new Vector3(x1, y1) };
         return p;
     }
 

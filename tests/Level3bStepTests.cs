@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -172,7 +171,7 @@ public class Level3bStepTests
         Drag<SpriteDragTool>(griddle, t => t.onDragMove.AddListener(s.OnGriddleSpriteDragMove));
         s.griddleSpriteDrag = griddle.GetComponent<SpriteDrag>();
         s.griddlePath = Scene.Add<PathCollect>("Path", griddle);
-        typeof(PathCollect).GetField("m_Path", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(s.griddlePath, new[] { Vector3.zero, Vector3.right });
+        s.griddlePath.m_Path = new[] { Vector3.zero, Vector3.right };
         var sugar = Box("IceSugar", s.transform, 5.5f, 2);
         Scene.Add<ParticleSystem>("Drop", sugar);
         s.iceSugarDrag = Drag<SpriteCollisionTriggerTool>(sugar, t => { t.cols = new[] { griddle.GetComponent<Collider2D>() }; t.onTrigger.AddListener(s.OnIceSuagarHover); }).drag;

@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.Events;
 using Xunit;
@@ -67,7 +66,7 @@ public static class StepKit
     public static PathCollect Path(Transform t, params Vector3[] points)
     {
         var p = t.Has<PathCollect>();
-        typeof(PathCollect).GetField("m_Path", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(p, points);
+        p.m_Path = points;
         return p;
     }
 

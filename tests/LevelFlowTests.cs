@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -59,7 +58,7 @@ public class LevelFlowTests
         s.bowlFour = Scene.Sprite("bowlFour", s.bowl);
         s.bowlYeast = Scene.Sprite("bowlYeast", s.bowl);
         s.flourDragPath = Scene.Add<PathCollect>("flourPath", s.transform);
-        typeof(PathCollect).GetField("m_Path", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(s.flourDragPath, new[] { Vector3.right * 3, Vector3.zero });
+        s.flourDragPath.m_Path = new[] { Vector3.right * 3, Vector3.zero };
         g.step1 = s;
         return s;
     }

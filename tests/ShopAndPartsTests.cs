@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -545,8 +544,7 @@ public class ShopAndPartsTests
         path.transform.position = new Vector3(1, 2, 0);
         path.transform.localEulerAngles = new Vector3(0, 0, 90);
         path.transform.localScale = Vector3.one * 2;
-        typeof(PathCollect).GetField("m_Path", BindingFlags.NonPublic | BindingFlags.Instance)
-            .SetValue(path, new[] { Vector3.zero, Vector3.right, new Vector3(1, 1, 0), Vector3.up });
+        path.m_Path = new[] { Vector3.zero, Vector3.right, new Vector3(1, 1, 0), Vector3.up };
 
         gc.ShowDragTip(path.worldPath, 1);
         Assert.Equal(new Vector3(1, 2, 0), gc.dragTip.position);
