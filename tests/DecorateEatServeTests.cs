@@ -10,12 +10,7 @@ public class DecorateEatServeTests
 {
     static void Art(string url, int w, int h)
     {
-        var file = Path.Combine(Host.streamingAssetsPath, GameManager.ROOT_PATH + url);
-        Directory.CreateDirectory(Path.GetDirectoryName(file));
-        var b = new byte[24];
-        new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0, 0, 0, 13, 73, 72, 68, 82 }.CopyTo(b, 0);
-        b[18] = (byte)(w >> 8); b[19] = (byte)w; b[22] = (byte)(h >> 8); b[23] = (byte)h;
-        File.WriteAllBytes(file, b);
+        Scene.Png(Path.Combine(Host.streamingAssetsPath, GameManager.ROOT_PATH + url), w, h);
     }
 
     static void Until(Func<bool> done)
@@ -48,24 +43,9 @@ public class DecorateEatServeTests
     static void Decorate()
     {
         Art("Level2/9/star_mix.png", 200, 200);
-        Art("Level1/9/candy/1.png", 100, 100);
+        Art("Level1/9/candy/3.png", 100, 100);
         Art("Level1/9/sprinkles/sprinkles4.png", 20, 20);
-        var ui = Scene.Canvas<Level2UIController>();
-        var gc = Scene.Game<Level2GameController>();
-        var step = Scene.Step<Level2Step9>(gc);
-        gc.step1 = step;
-        step.food = Scene.Sprite("food", step.transform).transform;
-        step.food.gameObject.AddComponent<DynamicAsset>();
-        var mix = Scene.Sprite("mix", step.food);
-        mix.gameObject.AddComponent<DynamicAsset>();
-        mix.gameObject.AddComponent<SpriteTouch>().enabled = false;
-        mix.GetComponent<SpriteTouch>().onTouch.AddListener(step.OnMouseDownContainer);
-        step.decoraBar = Scene.Add<RectTransform>("decoraBar", ui.transform);
-        Scene.Make("Block", step.decoraBar, true);
-        step.decoraBarContent = Scene.Add<RectTransform>("content", step.decoraBar);
-        step.candyIcons = Scene.Add<RectTransform>("candyIcons", step.decoraBarContent);
-        var candy = Scene.Add<IconButton>("candy", step.candyIcons);
-        candy.id = "candy_0";
+        var step = Level2StepTests.Step9Scene(out var ui, out var gc, out var candy);
         step.sprinklesIcons = Scene.Add<RectTransform>("sprinklesIcons", ui.transform);
         var sprinkles = Scene.Add<IconButton>("sprinkles", step.sprinklesIcons);
         sprinkles.id = "sprinkles_3";
@@ -74,7 +54,6 @@ public class DecorateEatServeTests
         step.dropParticlePrefab = Scene.Sprite("drop", step.transform, 0.2f, 0.2f).transform;
         step.dropParticlePrefab.position = new Vector3(0, 2.5f, 0);
         step.dropParticlePrefab.gameObject.SetActive(false);
-        step.painter = Scene.Add<RenderTexturePainter>("painter", step.transform);
         step.decoraBar.gameObject.SetActive(false);
         gc.gameObject.SetActive(true);
 

@@ -103,12 +103,10 @@ public class Level2StepTests
         Assert.False(s.bowl.gameObject.activeSelf);
     }
 
-    [Fact]
-    public void Level2Step9_DecorateTheDippedDonut()
+    internal static Level2Step9 Step9Scene(out Level2UIController ui, out Level2GameController gc, out IconButton candy)
     {
-        Scene.NewWorld();
-        var ui = Scene.Canvas<Level2UIController>();
-        var gc = Scene.Game<Level2GameController>();
+        ui = Scene.Canvas<Level2UIController>();
+        gc = Scene.Game<Level2GameController>();
         var s = Scene.Step<Level2Step9>(gc);
         gc.step1 = s;
         s.food = Scene.Sprite("Food", s.transform).transform;
@@ -122,8 +120,17 @@ public class Level2StepTests
         Scene.Make("Block", s.decoraBar, true);
         s.decoraBarContent = Scene.Add<RectTransform>("Content", s.decoraBar);
         s.candyIcons = Scene.Add<RectTransform>("Candy", s.decoraBarContent);
-        var icon = Scene.Add<Image>("candy_2", s.candyIcons).gameObject.AddComponent<IconButton>();
-        icon.id = "candy_2";
+        candy = Scene.Add<Image>("candy_2", s.candyIcons).gameObject.AddComponent<IconButton>();
+        candy.id = "candy_2";
+        return s;
+    }
+
+    [Fact]
+    public void Level2Step9_DecorateTheDippedDonut()
+    {
+        Scene.NewWorld();
+        var s = Step9Scene(out var ui, out var gc, out var icon);
+        var top = s.food.GetChild(0);
         s.decoraBar.gameObject.SetActive(false);
         gc.gameObject.SetActive(true);
 

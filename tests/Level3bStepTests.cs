@@ -118,15 +118,7 @@ public class Level3bStepTests
         Scene.Add<ParticleSystem>("Smoke", mould);
         s.oven = Scene.Make("Oven", s.transform).transform;
         foreach (var n in new[] { "Door", "TriggleTime", "TriggleTemperature", "light" }) Part<DynamicAsset>(n, s.oven);
-        var pop = Scene.Make("OvenPopUp", ui.transform, true);
-        pop.SetActive(false);
-        var o = s.ovenPopUp = pop.AddComponent<OvenPopUpController>();
-        o.mask = Scene.Add<Image>("mask", pop.transform);
-        o.container = Scene.Add<RectTransform>("container", pop.transform);
-        o.hand = Scene.Add<RectTransform>("hand", o.container);
-        o.arrow = Scene.Add<Image>("arrow", o.container);
-        o.time = Scene.Add<Image>("time", o.container);
-        o.temp = Scene.Add<Image>("temp", o.container);
+        var o = s.ovenPopUp = Scene.OvenPopUp(ui.transform);
 
         Play(6);
         var down = new UnityEngine.EventSystems.PointerEventData(null) { delta = new Vector2(0, -300) };

@@ -104,15 +104,7 @@ public class Level5StepTests
         StepKit.Node("TriggleTime", s.oven);
         StepKit.Node("TriggleTemperature", s.oven);
         Scene.Sprite("light", s.oven).gameObject.SetActive(false);
-        var pop = Scene.Make("OvenPopUp", GameObject.FindGameObjectWithTag("Canvas").transform, true);
-        pop.SetActive(false);
-        var ov = s.ovenPopUp = pop.AddComponent<OvenPopUpController>();
-        ov.mask = Scene.Add<Image>("Mask", pop.transform);
-        ov.container = Scene.Add<RectTransform>("Container", pop.transform);
-        ov.time = Scene.Add<Image>("Time", ov.container);
-        ov.temp = Scene.Add<Image>("Temp", ov.container);
-        ov.hand = Scene.Add<RectTransform>("Hand", ov.container);
-        ov.arrow = Scene.Add<Image>("Arrow", ov.container);
+        var ov = s.ovenPopUp = Scene.OvenPopUp(GameObject.FindGameObjectWithTag("Canvas").transform);
         int done = 0;
         s.onComplete = () => done++;
 

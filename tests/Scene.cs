@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -43,6 +44,29 @@ public static class Scene
         var sr = Add<SpriteRenderer>(name, parent);
         sr.sprite = UnityEngine.Sprite.Create(new Texture2D((int)(w * 100), (int)(h * 100), TextureFormat.RGBA32, false), new Rect(0, 0, w * 100, h * 100), new Vector2(0.5f, 0.5f));
         return sr;
+    }
+
+    public static void Png(string file, int w, int h)
+    {
+        var b = new byte[33];
+        new byte[] { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82 }.CopyTo(b, 0);
+        b[18] = (byte)(w >> 8); b[19] = (byte)w; b[22] = (byte)(h >> 8); b[23] = (byte)h;
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        File.WriteAllBytes(file, b);
+    }
+
+    public static OvenPopUpController OvenPopUp(Transform canvas)
+    {
+        var pop = Make("OvenPopUp", canvas, true);
+        pop.SetActive(false);
+        var oven = pop.AddComponent<OvenPopUpController>();
+        oven.mask = Add<Image>("mask", pop.transform);
+        oven.container = Add<RectTransform>("container", pop.transform);
+        oven.hand = Add<RectTransform>("hand", oven.container);
+        oven.arrow = Add<Image>("arrow", oven.container);
+        oven.time = Add<Image>("time", oven.container);
+        oven.temp = Add<Image>("temp", oven.container);
+        return oven;
     }
 
     public static Image Button(string name, Transform parent)

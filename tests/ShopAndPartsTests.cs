@@ -42,23 +42,15 @@ public class ShopAndPartsTests
         Host.RegisterResource(GameManager.ROOT_PATH + path, new AudioClip(Path.GetFileName(path), 0.5f));
     }
 
-    static void Png(string file, int w, int h)
-    {
-        var b = new byte[33];
-        new byte[] { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82 }.CopyTo(b, 0);
-        b[18] = (byte)(w >> 8); b[19] = (byte)w; b[22] = (byte)(h >> 8); b[23] = (byte)h;
-        File.WriteAllBytes(file, b);
-    }
-
     static void Art()
     {
         var ui = Path.Combine(Path.GetTempPath(), "donut-i10-" + Guid.NewGuid().ToString("N"));
         Host.streamingAssetsPath = ui;
         ui = Path.Combine(ui, "CCATS1072", "UI");
         Directory.CreateDirectory(ui);
-        Png(Path.Combine(ui, "Rateus1.png"), 400, 300);
-        Png(Path.Combine(ui, "Rateus2.png"), 300, 200);
-        Png(Path.Combine(ui, "Popup.png"), 512, 256);
+        Scene.Png(Path.Combine(ui, "Rateus1.png"), 400, 300);
+        Scene.Png(Path.Combine(ui, "Rateus2.png"), 300, 200);
+        Scene.Png(Path.Combine(ui, "Popup.png"), 512, 256);
         File.WriteAllText(Path.Combine(ui, "Popup.xml"), "<TextureAtlas imagePath=\"Popup.png\">"
             + "<SubTexture name=\"why\" x=\"0\" y=\"0\" width=\"100\" height=\"50\"/><SubTexture name=\"not-now\" x=\"100\" y=\"0\" width=\"100\" height=\"50\"/>"
             + "<SubTexture name=\"exit\" x=\"0\" y=\"50\" width=\"300\" height=\"120\"/><SubTexture name=\"start_over\" x=\"300\" y=\"50\" width=\"200\" height=\"150\"/></TextureAtlas>");
@@ -380,15 +372,8 @@ public class ShopAndPartsTests
     public void OvenCompletesWhenTheTimeKnobThenTheTemperatureKnobAreTurned()
     {
         Scene.NewWorld();
-        var go = Scene.Make("OvenPopUp", Canvas(), true);
-        go.SetActive(false);
-        var oven = go.AddComponent<OvenPopUpController>();
-        oven.mask = Scene.Add<Image>("mask", go.transform);
-        oven.container = Scene.Add<RectTransform>("container", go.transform);
-        oven.hand = Scene.Add<RectTransform>("hand", oven.container);
-        oven.arrow = Scene.Add<Image>("arrow", oven.container);
-        oven.time = Scene.Add<Image>("time", oven.container);
-        oven.temp = Scene.Add<Image>("temp", oven.container);
+        var oven = Scene.OvenPopUp(Canvas());
+        var go = oven.gameObject;
         bool done = false;
         oven.onComplete = () => done = true;
         go.SetActive(true);

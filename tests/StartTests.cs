@@ -7,8 +7,6 @@ using Xunit;
 
 public class StartTests
 {
-    const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAAC0lEQVR42mP4DwQACfsD/Wj6HMwAAAAASUVORK5CYII=";
-
     [Fact]
     public void LaunchLoadsTheAtlasThenTheHomePage()
     {
@@ -16,7 +14,7 @@ public class StartTests
         Host.streamingAssetsPath = Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N"));
         var ui = Directory.CreateDirectory(Path.Combine(Host.streamingAssetsPath, "SOLTEVAN1072", "UI")).FullName;
         File.WriteAllText(Path.Combine(ui, "CommUI.xml"), "<TextureAtlas imagePath=\"CommUI.png\"><SubTexture name=\"exit\" x=\"0\" y=\"0\" width=\"1\" height=\"1\"/></TextureAtlas>");
-        File.WriteAllBytes(Path.Combine(ui, "CommUI.png"), Convert.FromBase64String(Png));
+        Scene.Png(Path.Combine(ui, "CommUI.png"), 1, 1);
         var launch = Scene.Add<LaunchManager>("LaunchManager");
         launch.cat = Scene.Make("cat", launch.transform).transform;
         launch.catWord = Scene.Make("catWord", launch.transform).transform;

@@ -15,14 +15,6 @@ public class StudioTests
         return Path.Combine(dir, "CCATS1072");
     }
 
-    static void Png(string file, int w, int h)
-    {
-        var b = new byte[33];
-        new byte[] { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82 }.CopyTo(b, 0);
-        b[18] = (byte)(w >> 8); b[19] = (byte)w; b[22] = (byte)(h >> 8); b[23] = (byte)h;
-        File.WriteAllBytes(file, b);
-    }
-
     static SpriteDrag Tool(Vector3 at)
     {
         var sr = Scene.Sprite("tool", null);
@@ -94,8 +86,8 @@ public class StudioTests
     {
         Scene.NewWorld();
         var root = TempAssets();
-        Png(Path.Combine(root, "a.png"), 40, 20);
-        Png(Path.Combine(root, "b.png"), 10, 30);
+        Scene.Png(Path.Combine(root, "a.png"), 40, 20);
+        Scene.Png(Path.Combine(root, "b.png"), 10, 30);
         var one = Scene.Sprite("one", null).gameObject.AddComponent<DynamicAsset>();
         var two = Scene.Add<UnityEngine.UI.Image>("two").gameObject.AddComponent<DynamicAsset>();
         one.url = "a.png";
@@ -125,7 +117,7 @@ public class StudioTests
     {
         Scene.NewWorld();
         var root = TempAssets();
-        Png(Path.Combine(root, "UI", "Comm.png"), 64, 64);
+        Scene.Png(Path.Combine(root, "UI", "Comm.png"), 64, 64);
         File.WriteAllText(Path.Combine(root, "UI", "Comm.xml"),
             "<TextureAtlas imagePath=\"Comm.png\"><SubTexture name=\"exit\" x=\"0\" y=\"0\" width=\"32\" height=\"16\"/>" +
             "<SubTexture name=\"start_over\" x=\"32\" y=\"16\" width=\"20\" height=\"24\"/></TextureAtlas>");
