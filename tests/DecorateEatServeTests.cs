@@ -99,6 +99,7 @@ public class DecorateEatServeTests
         Scene.Sprite("donut", step.screenShotLayer, 2, 2);
         step.breadParticle = Scene.Add<ParticleSystem>("bread", step.transform);
         step.eatPainter = Scene.Add<MeshFilter>("eatPainter", step.transform).gameObject.AddComponent<RenderTexturePainter>();
+        step.eatPainter.gameObject.AddComponent<MeshRenderer>();
         step.eatPainter.gameObject.AddComponent<PaintCompleteChecker>();
         return step;
     }
@@ -117,12 +118,16 @@ public class DecorateEatServeTests
         var ui = Scene.Canvas<BaseGameUIController>();
         var gc = Scene.Game<BaseGameController>();
         var step = EatStep(ui, gc);
+        var decoration = Scene.Add<MeshFilter>("painter", step.screenShotLayer);
+        decoration.gameObject.AddComponent<MeshRenderer>().sortingOrder = 1;
+        decoration.gameObject.AddComponent<RenderTexturePainter>().ClickDraw(Scene.Screen(Vector3.zero), null, null, 0.5f);
         gc.gameObject.SetActive(true);
 
         gc.NextStep();
         Scene.Run(3);
         Assert.Equal(Vector3.one, ui.transform.Find("BtnEat").localScale);
         Assert.True(gc.FoodScreenShot.GetPixel(153, 153).a > 0 && gc.FoodScreenShot.GetPixel(20, 20).a == 0);
+        Assert.Equal(Color.white, gc.FoodScreenShot.GetPixel(153, 153));
         Scene.Click(ui.transform.Find("BtnEat"));
         Scene.Run(1.5f);
 

@@ -286,6 +286,8 @@ public class Level1StepTests
         Scene.Run(11);
         Assert.Equal(s.platefresh, first.parent);
         Assert.Equal("Level1/6/star0.png", first.GetComponent<DynamicAsset>().url);
+        Scene.Drag(first.position, plate.transform.position + new Vector3(3, 0));
+        Scene.Run(1);
 
         for (int i = 0; i < 4; i++)
         {

@@ -119,18 +119,29 @@ public class LevelFlowTests
     public void Level4StartsWithIceSugarToPour()
     {
         Scene.NewWorld();
-        Level4Step9 s = null;
+        Level4Step9 s = null, s2 = null;
         Open<Level4PageManager, Level4UIController, Level4GameController>("CCATS1072_Level4", g =>
         {
-            g.step1 = s = Scene.Step<Level4Step9>(g);
-            s.bowl = Node("bowl", s);
-            Scene.Sprite("jam", s.bowl).gameObject.AddComponent<DynamicAsset>();
-            s.griddleSpriteDrag = Scene.Add<SpriteDrag>("griddle", s.transform);
-            s.iceSuagarDrag = Scene.Add<SpriteDrag>("iceSugar", s.transform);
+            Level4Step9 Step9()
+            {
+                var x = Scene.Step<Level4Step9>(g);
+                x.bowl = Node("bowl", x);
+                Scene.Sprite("jam", x.bowl).gameObject.AddComponent<DynamicAsset>();
+                x.griddleSpriteDrag = Scene.Add<SpriteDrag>("griddle", x.transform);
+                x.iceSuagarDrag = Scene.Add<SpriteDrag>("iceSugar", x.transform);
+                return x;
+            }
+            g.step1 = s = Step9();
+            g.step2 = s2 = Step9();
+            g.skipStepIndex = 2;
         });
         Started("food1.0_core_rainbowdonuts", s);
         Assert.True(s.iceSuagarDrag.enabled);
         Assert.Equal("Level3/7/jam_1/4.png", s.bowl.Find("jam").GetComponent<DynamicAsset>().url);
+
+        Scene.Click(ui.btnSkip);
+        Host.Run(3);
+        Assert.Same(s2, gc.currentStep);
     }
 
     [Fact]
@@ -213,6 +224,7 @@ public class LevelFlowTests
             g.skipStepIndex = 2;
             g.selectServeAndEatStep = eat = Scene.Step<SelectServeAndEatStep>(g);
             eat.eatPainter = Scene.Add<MeshFilter>("eatPainter", eat.transform).gameObject.AddComponent<RenderTexturePainter>();
+            eat.eatPainter.gameObject.AddComponent<MeshRenderer>();
             eat.camereZoneLeftTop = Node("leftTop", eat);
             eat.camereZoneLeftTop.position = new Vector3(-2, 2, 0);
             eat.camereZoneRightBottom = Node("rightBottom", eat);

@@ -221,6 +221,7 @@ public class Level1Step6 : BaseStep
         yield return new WaitForSeconds(1f);
         AudioManager.Instance.PlaySoundEffect("Sounds/Small explosion");
         sg.OnBeginDragAction -= ItemStartDrag;
+        sg.OnTweenBackAction -= OnDownTweenBack;
         tool.cols[0] = oilPan.GetComponent<Collider2D>();
         tool.Reset();
         m_OilCoroutine = null;
@@ -290,6 +291,7 @@ public class Level1Step6 : BaseStep
         yield return new WaitForSeconds(0.5f);
         AudioManager.Instance.PlaySoundEffect("Sounds/Small explosion");
         drager.OnBeginDragAction -= ItemStartDrag;
+        drager.OnTweenBackAction -= OnDownTweenBack;
         tool.cols[0] = oilPan.GetComponent<Collider2D>();
         tool.Reset();
         m_OilCoroutine = null;

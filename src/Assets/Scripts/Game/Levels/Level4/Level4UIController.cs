@@ -56,4 +56,10 @@ public class Level4UIController : BaseGameUIController
             Level4PageManager.Instance.gameController.currentStep.SendMessage("ResetDecoration");
         });
     }
+
+    protected override void OnClickSkip()
+    {
+        base.OnClickSkip();
+        Level4PageManager.Instance.gameController.Skip();
+    }
 }
