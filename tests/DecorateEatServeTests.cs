@@ -153,13 +153,12 @@ public class DecorateEatServeTests
         Assert.True(check.Progress > 0);
     }
 
-    [Fact]
-    public void ServeHandsTheFoodToFourChildrenWithAPhotoScoreEach()
+    static ServeStep ServeScene(out BaseGameUIController ui, out BaseGameController gc, out BoxCollider2D zone)
     {
         Scene.NewWorld();
         Host.RegisterResource(GameManager.ROOT_PATH + "Black", Scene.Sprite("Black", null).gameObject);
-        var ui = Scene.Canvas<BaseGameUIController>();
-        var gc = Scene.Game<BaseGameController>();
+        ui = Scene.Canvas<BaseGameUIController>();
+        gc = Scene.Game<BaseGameController>();
         EatStep(ui, gc);
         var serve = Scene.Step<ServeStep>(gc);
         gc.serveStep = serve;
@@ -169,7 +168,7 @@ public class DecorateEatServeTests
         serve.food.gameObject.AddComponent<BoxCollider2D>();
         serve.food.gameObject.AddComponent<SpriteDrag>();
         var tool = serve.food.gameObject.AddComponent<SpriteCollisionTriggerTool>();
-        var zone = Scene.Add<BoxCollider2D>("zone", serve.transform);
+        zone = Scene.Add<BoxCollider2D>("zone", serve.transform);
         zone.size = new Vector2(2, 2);
         zone.transform.position = new Vector3(0, 1.2f, 0);
         tool.cols = new Collider2D[] { zone };
@@ -198,6 +197,13 @@ public class DecorateEatServeTests
         gc.NextStep();
         Scene.Run(3);
         Scene.Click(ui.transform.Find("BtnServe"));
+        return serve;
+    }
+
+    [Fact]
+    public void ServeHandsTheFoodToFourChildrenWithAPhotoScoreEach()
+    {
+        var serve = ServeScene(out var ui, out var gc, out var zone);
         int score = 0;
         for (int i = 0; i < 4; i++)
         {
@@ -213,5 +219,20 @@ public class DecorateEatServeTests
         Until(() => ui.btnBack.gameObject.activeSelf);
         Assert.True(ui.btnNext.gameObject.activeSelf && !serve.children[3].gameObject.activeSelf);
         Assert.All(serve.faces, f => Assert.False(f.gameObject.activeSelf));
+    }
+
+    [Fact]
+    public void LeavingServeMidRoundStopsThePendingPhoto()
+    {
+        var serve = ServeScene(out var ui, out var gc, out var zone);
+        Until(() => gc.dragTip.gameObject.activeSelf);
+        Scene.Drag(serve.food.position, zone.transform.position);
+        Until(() => ui.btnNext.gameObject.activeSelf);
+        Until(() => gc.dragTip.gameObject.activeSelf);
+        Scene.Drag(serve.food.position, zone.transform.position);
+        Scene.Run(1.2f);
+        gc.NextStep();
+        Scene.Run(0.4f);
+        Assert.False(serve.sharePop.gameObject.activeSelf);
     }
 }

@@ -338,6 +338,7 @@ public class Level1StepTests
         icon.id = "ice_1";
         icon.lockType = LockType.Foods;
         var mint = Box("Item2", s.pageView, 0, 2.5f);
+        var berry = Box("Item3", s.pageView, 2, 2.5f);
         var cup = Box("container", s.transform, 0, -1.5f, 3, 1.5f);
         s.container = cup.transform;
         Art("Ice", s.container).gameObject.SetActive(false);
@@ -361,6 +362,14 @@ public class Level1StepTests
         Scene.Drag(s.spoonDragerTool.transform.position, cup.transform.position);
         Scene.Run(3);
         Assert.Equal("Level1/8/2.png", s.container.Find("Ice").GetComponent<DynamicAsset>().url);
+        foreach (var flavour in new[] { berry, mint })
+        {
+            Scene.Drag(s.spoonDragerTool.transform.position, flavour.transform.position);
+            Scene.Run(2);
+            Scene.Drag(s.spoonDragerTool.transform.position, cup.transform.position);
+            Scene.Run(3);
+        }
+        Assert.True(s.container.Find("Ice").GetComponent<SpriteRenderer>().sprite != null);
 
         Scene.Click(ui.btnNext);
         Scene.Run(1.5f);

@@ -108,6 +108,12 @@ public class Level3aStepTests
         {
             Assert.True(gc.dragTip.gameObject.activeSelf);
             Scene.Drag(big.transform.position, cols[i].transform.position);
+            if (i == 4)
+            {
+                while (!s.smallParticle.isPlaying) Host.Frame();
+                Scene.Run(0.45f);
+                Assert.InRange(big.transform.localEulerAngles.z, 0f, 1f);
+            }
             Scene.Run(6);
             Assert.Equal(0.7f, s.smallBowlContainer.GetChild(i).Find("Mix").localScale.x, 2);
         }

@@ -235,11 +235,17 @@ public class Level3bStepTests
         icon.id = "glitter_3";
         s.glitersParticle = Scene.Add<ParticleSystem>("Glitters", s.transform);
         s.gliterColors = new[] { Color.white, Color.clear, Color.red };
+        int completes = 0;
+        s.onComplete += () => completes++;
 
         Play(5);
         icon.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
         Scene.Tap(bread.position);
+        Scene.Tap(bread.position);
         Scene.Run(1.5f);
+        Scene.Tap(bread.position);
+        Scene.Run(1.5f);
+        Assert.Equal(1, completes);
 
         Assert.Equal("3", gc.selectedGlitterName);
         Assert.Equal(Color.red, s.glitersParticle.main.startColor.color);

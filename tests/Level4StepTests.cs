@@ -100,6 +100,7 @@ public class Level4StepTests
     public void Step9_SugarPouredThenStirredSmooth()
     {
         var s = StepKit.Setup<Level4GameController, Level4Step9>(out var gc);
+        gc.selecteBottleName = "sauce1";
         var t = s.transform;
         s.bowl = StepKit.Node("Bowl", t, 0, -3);
         StepKit.Node("jam", s.bowl).Has<DynamicAsset>();
@@ -139,6 +140,7 @@ public class Level4StepTests
         Assert.True(s.uiController.btnNext.gameObject.activeSelf);
         Assert.False(s.bowl.Find("Sugar").gameObject.activeSelf);
         Assert.True(s.mix.color.a > 0.98f);
+        Assert.Equal("Level3/7/sauce1/4.png", s.mix.GetComponent<DynamicAsset>().url);
     }
 
     [Fact]

@@ -58,6 +58,13 @@ public class StudioTests
         Assert.Equal(2, back);
         Assert.Equal(-3f, drag.transform.position.x, 3);
         Assert.Equal(0f, drag.transform.position.y, 3);
+
+        Scene.Drag(new Vector3(-3, 0, 0), new Vector3(0, 3, 0));
+        Scene.Run(0.1f);
+        Scene.Drag(drag.transform.position, new Vector3(0, -3, 0));
+        Scene.Run(0.6f);
+        Assert.Equal(-3f, drag.transform.position.x, 3);
+        Assert.Equal(0f, drag.transform.position.y, 3);
     }
 
     [Fact]
@@ -90,6 +97,8 @@ public class StudioTests
         Scene.Png(Path.Combine(root, "b.png"), 10, 30);
         var one = Scene.Sprite("one", null).gameObject.AddComponent<DynamicAsset>();
         var two = Scene.Add<UnityEngine.UI.Image>("two").gameObject.AddComponent<DynamicAsset>();
+        ResManager.Instance.LoadAsset(new ResManager.Asset("a.png", ResManager.AssetType.Texture2D, ResManager.AssetPath.StreamingAssets), null);
+        Host.Frame();
         one.url = "a.png";
         two.url = "b.png";
         int done = 0, inited = 0;

@@ -94,6 +94,8 @@ public class Level5Step3 : BaseStep
 			}
 		}
 		gameController.ShowDragTip(new Vector3[] {spoon.transform.position, posNotMax}, 1.5f);
+		if (m_SpoonTime1 + m_SpoonTime2 > 0)
+			return;
 		spoon.OnBeginDragAction += obj =>
 		{
 			AudioManager.Instance.PlaySoundEffect("Sounds/Spoon ice cream");

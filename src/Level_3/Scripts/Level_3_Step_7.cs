@@ -284,6 +284,7 @@ public class Level3Step7 : BaseStep
     {
         Vector3 pos = bowl.position + new Vector3(1.5f, 1f, 0);
         pos.z = sauce.position.z;
+        sauce.DOKill();
         sauce.DOScale(1f, 0.1f);
         yield return sauce.DOMove(pos, 0.6f).SetEase(Ease.InOutSine).WaitForCompletion();
         yield return sauce.DOLocalRotate(new Vector3(0, 0, 60), 0.6f).SetDelay(0.1f).SetEase(Ease.InOutSine).WaitForCompletion();

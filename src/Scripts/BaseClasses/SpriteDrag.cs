@@ -78,12 +78,13 @@ public class SpriteDrag : MonoBehaviour
     {
         m_IsDragging = true;
         s_Dragging = this;
+        bool returning = m_BackTween != null;
         if (m_BackTween != null) m_BackTween.Kill();
         m_BackTween = null;
         if (OnPrevBeginDragAction != null) OnPrevBeginDragAction(this);
 
         var t = dragTarget;
-        SaveStart();
+        if (!returning) SaveStart();
         m_Offset = t.position - mouse;
         if (dragChangeScale > 0)
         {

@@ -84,7 +84,7 @@ public class BaseGameController : MonoBehaviour
             newStep.uiController.whiteBlock.DOKill();
             newStep.uiController.whiteBlock.color = new Color(1, 1, 1, 0);
             newStep.uiController.whiteBlock.gameObject.SetActive(true);
-            if (m_CurrentStep.stepTran == StepTransition.FadeInOut)
+            if (newStep.stepTran == StepTransition.FadeInOut)
             {
                 newStep.uiController.whiteBlock.DOFade(1, 0.5f).OnComplete(delegate ()
                 {

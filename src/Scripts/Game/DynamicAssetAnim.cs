@@ -72,6 +72,7 @@ public class DynamicAssetAnim : MonoBehaviour
                 if (isLoop)
                 {
                     m_index = 0;
+                    m_IsLoadingAsset = true;
                     m_da.url = path[m_index];
                     m_time = 0;
                 }
@@ -84,6 +85,7 @@ public class DynamicAssetAnim : MonoBehaviour
             }
             else
             {
+                m_IsLoadingAsset = true;
                 m_da.url = path[m_index];
                 m_time = 0;
             }

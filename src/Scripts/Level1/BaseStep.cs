@@ -326,7 +326,7 @@ public abstract class BaseStep : MonoBehaviour
         {
             var url = "Level1/9/sprinkles/" + 
                 "sprinkles" + index +
-                "_" + UnityEngine.Random.Range(1, sprinkles[index - 1]) + ".png";
+                "_" + UnityEngine.Random.Range(1, sprinkles[index - 1] + 1) + ".png";
             if (sprinkles[index - 1] == 0)
             {
                 url = "Level1/9/sprinkles/" + "sprinkles" + index + ".png";

@@ -147,7 +147,7 @@ public class ResManager
         if (asset == null || asset.loaded) return;
         Asset cached;
         var key = Key(asset.url, asset.path);
-        if (m_Assets.TryGetValue(key, out cached) && cached.loaded)
+        if (m_Assets.TryGetValue(key, out cached) && cached.loaded && cached.type == asset.type)
         {
             asset.CopyFrom(cached);
             return;

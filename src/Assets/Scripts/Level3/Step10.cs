@@ -110,6 +110,7 @@ public class Level3Step10 : BaseStep
 			if (col && col.name.Equals("Bread"))
 			{
 				gameController.clickTip.gameObject.SetActive(false);
+				col.enabled = false;
 				StartCoroutine(PlayGlitters());
 			}
 		}
@@ -124,6 +125,7 @@ public class Level3Step10 : BaseStep
 		(gameController as Level3GameController).selectedGlitterName = m_selectedGliterId;
 		gameController.clickTip.position = m_bread.position;
 		gameController.clickTip.gameObject.SetActive(true);
+		m_bread.GetComponent<Collider2D>().enabled = true;
 	}
 
 	IEnumerator PlayGlitters()

@@ -95,6 +95,9 @@ public class Level3Step1 : BaseStep
 		yeastSpriteDrager.GetComponent<Collider2D>().enabled = true;
 		yeastSpriteDrager.dragTarget.transform.DOScale(1.1f, 0.7f).SetLoops(-1,LoopType.Yoyo);
 
+		if (m_yeastTime > 0)
+			return;
+
 		yeastSpriteDrager.OnPrevBeginDragAction += (drag) =>
 		{
 			drag.dragTarget.DOKill();

@@ -68,7 +68,7 @@ public class StorePopUp : MonoBehaviour
     yield return new WaitForSeconds(0.1f);
     restore.rectTransform.DOScale(1f, 0.75f).SetEase(Ease.OutCubic);
     yield return new WaitForSeconds(0.4f);
-    close.rectTransform.DOScale(1f, 0.5f).SetEase(Ease.OutCubic).WaitForCompletion();
+    yield return close.rectTransform.DOScale(1f, 0.5f).SetEase(Ease.OutCubic).WaitForCompletion();
     close.raycastTarget = true;
     noads.raycastTarget = true;
     allfood.raycastTarget = true;

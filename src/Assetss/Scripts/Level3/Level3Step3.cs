@@ -162,7 +162,7 @@ public class Level3Step3 : BaseStep
 
         AudioManager.Instance.StopMusicByPath("Sounds/Pouring sauce");
 
-        yield return mixedBowlDragerTool.transform.DOLocalRotate(new Vector3(0f, 0f, 60f), 0.5f).SetEase(Ease.OutCubic).WaitForCompletion();
+        yield return mixedBowlDragerTool.transform.DOLocalRotate(new Vector3(0f, 0f, 0f), 0.5f).SetEase(Ease.OutCubic).WaitForCompletion();
         
         m_dropTime += 1;
 

@@ -164,13 +164,16 @@ public class Level1Step8 : BaseStep
                 var ice = container.Find("Ice");
                 var dyAsset = ice.GetComponent<DynamicAsset>();
                 var preUrl = dyAsset.url;
-                dyAsset.onInited.AddListener(() =>
+                UnityAction disposePre = null;
+                disposePre = () =>
                 {
-                    if (!string.IsNullOrEmpty(preUrl))
+                    dyAsset.onInited.RemoveListener(disposePre);
+                    if (!string.IsNullOrEmpty(preUrl) && preUrl != dyAsset.url)
                     {
                         ResManager.Instance.DisposeAsset(preUrl);
                     }
-                });
+                };
+                dyAsset.onInited.AddListener(disposePre);
                 dyAsset.url = "Level1/8/" + m_SelectIceIndex + ".png";
                 ice.gameObject.SetActive(true);
                 ice.localScale = Vector3.zero;

@@ -71,7 +71,7 @@ public class MiniStorePopUp : MonoBehaviour {
             yield return new WaitForSeconds(0.2f);
             free.rectTransform.DOScale(1, 0.75f).SetEase(Ease.OutBack);
 
-            close.rectTransform.DOScale(1, 0.5f).SetDelay(0.2f).SetEase(Ease.OutBack).WaitForCompletion();
+            yield return close.rectTransform.DOScale(1, 0.5f).SetDelay(0.2f).SetEase(Ease.OutBack).WaitForCompletion();
             close.GetComponent<UITouchScale>().onTouchClick.AddListener(() => StartCoroutine(CloseAnim()));
             close.raycastTarget = true;
             fullpack.raycastTarget = true;

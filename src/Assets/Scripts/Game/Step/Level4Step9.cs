@@ -201,7 +201,7 @@ public class Level4Step9 : BaseStep
 
         var sauceIndex = ((Level4GameController)gameController).selecteBottleName;
 
-        mix.GetComponent<DynamicAsset>().url = "Level4/9/sauce"+sauceIndex+"/4.png";
+        mix.GetComponent<DynamicAsset>().url = "Level3/7/" + sauceIndex + "/4.png";
         mix.gameObject.SetActive(true);
         mix.GetComponent<SpriteRenderer>().color = new Color(1f, 1f, 1f, 0f);
 

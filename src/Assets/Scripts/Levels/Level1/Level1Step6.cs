@@ -16,7 +16,7 @@ public class Level1Step6 : BaseStep
 
     Coroutine m_OilCoroutine;
     int m_completTime = 0;
-    List<Vector3> m_ItemsPos = new List<Vector3>();
+    Dictionary<Transform, Vector3> m_ItemsPos = new Dictionary<Transform, Vector3>();
 
     public override void Init(Action onInited)
     {
@@ -31,7 +31,7 @@ public class Level1Step6 : BaseStep
             item.GetComponent<DynamicAsset>().url = "Level1/6/" + shapeName + "0.png";
             item.GetComponent<SpriteDrag>().enabled = false;
             item.GetComponent<SpriteCollisionTriggerTool>().tips = gameController.dragTip;
-            m_ItemsPos.Add(item.localPosition);
+            m_ItemsPos[item] = item.localPosition;
         }
 
         DynamicAsset.Init(GetComponentsInChildren<DynamicAsset>(), onInited);
@@ -231,7 +231,7 @@ public class Level1Step6 : BaseStep
         }
         main.startColor = new Color(1, 1, 1, 36f / 255);
 
-        item.transform.localPosition = m_ItemsPos[item.transform.GetSiblingIndex()];
+        item.transform.localPosition = m_ItemsPos[item.transform];
         item.transform.localScale = Vector3.zero;
         item.GetComponent<DynamicAsset>().url = "Level1/6/" + shapeName + "0.png";
         yield return item.transform.DOScale(1f, 0.5f).SetDelay(0.1f).SetEase(Ease.OutBack).WaitForCompletion();
@@ -303,7 +303,7 @@ public class Level1Step6 : BaseStep
         }
         main.startColor = new Color(1, 1, 1, 36f / 255);
 
-        item.transform.localPosition = m_ItemsPos[item.transform.GetSiblingIndex()];
+        item.transform.localPosition = m_ItemsPos[item.transform];
         item.transform.localScale = Vector3.zero;
         item.GetComponent<DynamicAsset>().url = "Level1/6/" + shapeName + "0.png";
         yield return item.transform.DOScale(1f, 0.5f).SetDelay(0.1f).SetEase(Ease.OutBack).WaitForCompletion();

@@ -67,6 +67,7 @@ public class Level5Step10 : BaseStep
 	private IEnumerator StartDrop()
 	{
 		var cream = redCreamDragTool.transform;
+		cream.DOKill();
 		cream.DOScale(1f, 0.3f);
 		yield return cream.DOLocalMove(new Vector3(-0.02f, 1.5f, -1), 0.5f).SetEase(Ease.InOutSine).WaitForCompletion();
 		yield return cream.DOLocalMove(donut.transform.localPosition + new Vector3(-0.02f, -0.05f, -1), 0.7f)

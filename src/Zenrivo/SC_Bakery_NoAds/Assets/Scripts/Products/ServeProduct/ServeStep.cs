@@ -19,6 +19,7 @@ public class ServeStep : BaseStep {
 
     public Transform food;
     private Vector3 m_foodPos;
+    private Sprite m_FoodSprite;
 
     [Space,Header("share Pop")]
     public Transform sharePop;
@@ -42,7 +43,8 @@ public class ServeStep : BaseStep {
 
         if(gameController.FoodScreenShot) {
             food.DOKill();
-            food.GetComponent<SpriteRenderer>().sprite = Sprite.Create(
+            if(m_FoodSprite) Destroy(m_FoodSprite);
+            food.GetComponent<SpriteRenderer>().sprite = m_FoodSprite = Sprite.Create(
                 gameController.FoodScreenShot,
                 new Rect(0, 0, gameController.FoodScreenShot.width, gameController.FoodScreenShot.height),
                 Vector2.one * .5f);
@@ -75,13 +77,15 @@ public class ServeStep : BaseStep {
                 var mask = face.transform.parent.GetComponent<SpriteMask2>();
                 mask.maskSize = rect;
                 mask.transform.localPosition = localPositions[i];
-                var black = Instantiate<Transform>(blackPrefab);
-                black.name = "black";
-                black.parent = face.transform;
-                black.localScale = Vector3.one * 10;
-                black.localPosition = Vector3.zero;
-                black.SetLocalPosZ(.0001f);
-                face.transform.parent.GetComponent<SpriteMask2>().maskRenderer.Add(black.GetComponent<Renderer>());
+                if(!face.transform.Find("black")) {
+                    var black = Instantiate<Transform>(blackPrefab);
+                    black.name = "black";
+                    black.parent = face.transform;
+                    black.localScale = Vector3.one * 10;
+                    black.localPosition = Vector3.zero;
+                    black.SetLocalPosZ(.0001f);
+                    face.transform.parent.GetComponent<SpriteMask2>().maskRenderer.Add(black.GetComponent<Renderer>());
+                }
 
 
                 var name = "Face_" + i + ".png";
@@ -116,6 +120,8 @@ public class ServeStep : BaseStep {
     public override void Complete() { }
 
     public override void Clear(System.Action onCleared) {
+        CancelInvoke();
+        StopAllCoroutines();
         foreach(var child in children) {
             child.gameObject.SetActive(false);
             child.transform.DOKill();
