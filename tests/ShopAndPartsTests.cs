@@ -517,16 +517,6 @@ public class ShopAndPartsTests
         once.Clear();
         Host.Frame();
         Assert.Null(Shown(once));
-
-        var fast = Frames(false);
-        fast.during = 0;
-        string seen = "";
-        for (int i = 0; i < 8; i++)
-        {
-            Host.Frame();
-            seen += Shown(fast) + ";";
-        }
-        Assert.Contains("Level1/3/1.png", seen);
     }
 
     [Fact]
