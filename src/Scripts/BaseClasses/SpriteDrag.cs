@@ -79,7 +79,7 @@ public class SpriteDrag : MonoBehaviour
         m_IsDragging = true;
         s_Dragging = this;
         bool returning = m_BackTween != null;
-        if (m_BackTween != null) m_BackTween.Kill();
+        if (returning) m_BackTween.Kill();
         m_BackTween = null;
         if (OnPrevBeginDragAction != null) OnPrevBeginDragAction(this);
 
