@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class Level3bStepTests
+public partial class Level3StepTests
 {
     Level3GameController gc;
     Level3UIController ui;

@@ -3,7 +3,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-public class Level3aStepTests
+public partial class Level3StepTests
 {
     [Fact]
     public void Level3Step1_YeastSaltButterEggsMilkVanillaSugarAdded()
