@@ -92,7 +92,7 @@ namespace DG.Tweening
         internal Tweener(object target, float duration) : base(target, duration) { }
     }
 
-    internal sealed class Tw<T> : Tweener
+    internal sealed class ValueTweener<T> : Tweener
     {
         readonly Func<T> get;
         readonly Action<T> set;
@@ -100,7 +100,7 @@ namespace DG.Tweening
         readonly T end;
         T start;
 
-        internal Tw(object target, Func<T> get, Action<T> set, T end, float duration, Func<T, T, float, T> lerp) : base(target, duration)
+        internal ValueTweener(object target, Func<T> get, Action<T> set, T end, float duration, Func<T, T, float, T> lerp) : base(target, duration)
         {
             this.get = get; this.set = set; this.end = end; this.lerp = lerp;
         }
@@ -185,38 +185,38 @@ namespace DG.Tweening
         internal static Vector3 LerpV(Vector3 a, Vector3 b, float e) => a + (b - a) * e;
         internal static float LerpF(float a, float b, float e) => a + (b - a) * e;
         static float Angle(float d) { d %= 360f; return d > 180f ? d - 360f : d < -180f ? d + 360f : d; }
-        internal static Tweener V(UnityEngine.Object t, Func<Vector3> g, Action<Vector3> s, Vector3 e, float d) => new Tw<Vector3>(t, g, s, e, d, LerpV);
-        internal static Tweener F(UnityEngine.Object t, Func<float> g, Action<float> s, float e, float d) => new Tw<float>(t, g, s, e, d, LerpF);
-        static Vector3 X(Vector3 v, float x) { v.x = x; return v; }
-        static Vector3 Y(Vector3 v, float y) { v.y = y; return v; }
+        internal static Tweener VectorTween(UnityEngine.Object t, Func<Vector3> g, Action<Vector3> s, Vector3 e, float d) => new ValueTweener<Vector3>(t, g, s, e, d, LerpV);
+        internal static Tweener FloatTween(UnityEngine.Object t, Func<float> g, Action<float> s, float e, float d) => new ValueTweener<float>(t, g, s, e, d, LerpF);
+        static Vector3 WithX(Vector3 v, float x) { v.x = x; return v; }
+        static Vector3 WithY(Vector3 v, float y) { v.y = y; return v; }
 
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration) =>
-            V(target, () => target.position, v => target.position = v, endValue, duration);
+            VectorTween(target, () => target.position, v => target.position = v, endValue, duration);
         public static Tweener DOMoveX(this Transform target, float endValue, float duration) =>
-            F(target, () => target.position.x, x => target.position = X(target.position, x), endValue, duration);
+            FloatTween(target, () => target.position.x, x => target.position = WithX(target.position, x), endValue, duration);
         public static Tweener DOMoveY(this Transform target, float endValue, float duration) =>
-            F(target, () => target.position.y, y => target.position = Y(target.position, y), endValue, duration);
+            FloatTween(target, () => target.position.y, y => target.position = WithY(target.position, y), endValue, duration);
         public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration) =>
-            V(target, () => target.localPosition, v => target.localPosition = v, endValue, duration);
+            VectorTween(target, () => target.localPosition, v => target.localPosition = v, endValue, duration);
         public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration) =>
-            F(target, () => target.localPosition.x, x => target.localPosition = X(target.localPosition, x), endValue, duration);
+            FloatTween(target, () => target.localPosition.x, x => target.localPosition = WithX(target.localPosition, x), endValue, duration);
         public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration) =>
-            F(target, () => target.localPosition.y, y => target.localPosition = Y(target.localPosition, y), endValue, duration);
+            FloatTween(target, () => target.localPosition.y, y => target.localPosition = WithY(target.localPosition, y), endValue, duration);
         public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration) =>
-            new Tw<Vector3>(target, () => target.localEulerAngles, v => target.localEulerAngles = v, endValue, duration,
+            new ValueTweener<Vector3>(target, () => target.localEulerAngles, v => target.localEulerAngles = v, endValue, duration,
                 (a, b, e) => a + new Vector3(Angle(b.x - a.x), Angle(b.y - a.y), Angle(b.z - a.z)) * e);
         public static Tweener DOScale(this Transform target, Vector3 endValue, float duration) =>
-            V(target, () => target.localScale, v => target.localScale = v, endValue, duration);
+            VectorTween(target, () => target.localScale, v => target.localScale = v, endValue, duration);
         public static Tweener DOScale(this Transform target, float endValue, float duration) =>
             target.DOScale(new Vector3(endValue, endValue, endValue), duration);
         public static Tweener DOScaleY(this Transform target, float endValue, float duration) =>
-            F(target, () => target.localScale.y, y => target.localScale = Y(target.localScale, y), endValue, duration);
+            FloatTween(target, () => target.localScale.y, y => target.localScale = WithY(target.localScale, y), endValue, duration);
 
         public static Sequence DOLocalJump(this Transform target, Vector3 endValue, float jumpPower, int numJumps, float duration)
         {
             int halves = Math.Max(1, numJumps) * 2;
             var s = new Sequence { target = target };
-            s.Add(new Tw<Vector3>(target, () => target.localPosition, v => target.localPosition = v, endValue, duration, (a, b, u) =>
+            s.Add(new ValueTweener<Vector3>(target, () => target.localPosition, v => target.localPosition = v, endValue, duration, (a, b, u) =>
             {
                 float p = u * halves, h = p - (int)p;
                 if ((int)p % 2 == 1) h = 1f - h;
@@ -233,19 +233,19 @@ namespace DG.Tweening
     public static class DOTweenModuleUI
     {
         public static Tweener DOFade(this Image target, float endValue, float duration) =>
-            ShortcutExtensions.F(target, () => target.color.a, a => { var c = target.color; c.a = a; target.color = c; }, endValue, duration);
+            ShortcutExtensions.FloatTween(target, () => target.color.a, a => { var c = target.color; c.a = a; target.color = c; }, endValue, duration);
         public static Tweener DOFillAmount(this Image target, float endValue, float duration) =>
-            ShortcutExtensions.F(target, () => target.fillAmount, a => target.fillAmount = a, Mathf.Clamp01(endValue), duration);
+            ShortcutExtensions.FloatTween(target, () => target.fillAmount, a => target.fillAmount = a, Mathf.Clamp01(endValue), duration);
         public static Tweener DOAnchorPosX(this RectTransform target, float endValue, float duration) =>
-            ShortcutExtensions.F(target, () => target.anchoredPosition.x, x => { var p = target.anchoredPosition; p.x = x; target.anchoredPosition = p; }, endValue, duration);
+            ShortcutExtensions.FloatTween(target, () => target.anchoredPosition.x, x => { var p = target.anchoredPosition; p.x = x; target.anchoredPosition = p; }, endValue, duration);
         public static Tweener DOAnchorPosY(this RectTransform target, float endValue, float duration, bool snapping = false) =>
-            ShortcutExtensions.F(target, () => target.anchoredPosition.y, y => { var p = target.anchoredPosition; p.y = snapping ? Mathf.Round(y) : y; target.anchoredPosition = p; }, endValue, duration);
+            ShortcutExtensions.FloatTween(target, () => target.anchoredPosition.y, y => { var p = target.anchoredPosition; p.y = snapping ? Mathf.Round(y) : y; target.anchoredPosition = p; }, endValue, duration);
     }
 
     public static class DOTweenModuleSprite
     {
         public static Tweener DOFade(this SpriteRenderer target, float endValue, float duration) =>
-            ShortcutExtensions.F(target, () => target.color.a, a => { var c = target.color; c.a = a; target.color = c; }, endValue, duration);
+            ShortcutExtensions.FloatTween(target, () => target.color.a, a => { var c = target.color; c.a = a; target.color = c; }, endValue, duration);
     }
 
     public static class TweenSettingsExtensions

@@ -105,26 +105,26 @@ public class PathCollect : MonoBehaviour
         float x, y;
         if (xaStart == xaEnd)
         {
-            float bjsb = (ybEnd - ybStart) / (xbEnd - xbStart);
-            float tsb = -bjsb * xbStart + ybStart;
+            float slopeB = (ybEnd - ybStart) / (xbEnd - xbStart);
+            float interceptB = -slopeB * xbStart + ybStart;
             x = xaStart;
-            y = tsb + bjsb * xaStart;
+            y = interceptB + slopeB * xaStart;
         }
         else if (xbStart == xbEnd)
         {
-            float bja = (yaEnd - yaStart) / (xaEnd - xaStart);
-            float bta = -bja * xaStart + yaStart;
+            float slopeA = (yaEnd - yaStart) / (xaEnd - xaStart);
+            float interceptA = -slopeA * xaStart + yaStart;
             x = xbStart;
-            y = bta + bja * xbStart;
+            y = interceptA + slopeA * xbStart;
         }
         else
         {
-            float bja = (yaEnd - yaStart) / (xaEnd - xaStart);
-            float bta = -bja * xaStart + yaStart;
-            float bjsb = (ybEnd - ybStart) / (xbEnd - xbStart);
-            float tsb = -bjsb * xbStart + ybStart;
-            x = (bta - tsb) / (bjsb - bja);
-            y = tsb + bjsb * x;
+            float slopeA = (yaEnd - yaStart) / (xaEnd - xaStart);
+            float interceptA = -slopeA * xaStart + yaStart;
+            float slopeB = (ybEnd - ybStart) / (xbEnd - xbStart);
+            float interceptB = -slopeB * xbStart + ybStart;
+            x = (interceptA - interceptB) / (slopeB - slopeA);
+            y = interceptB + slopeB * x;
         }
 
         if (IsInsideLine(lineAStart, lineAEnd, x, y) && IsInsideLine(lineBStart, lineBEnd, x, y))

@@ -172,7 +172,7 @@ public class ServeStep : BaseStep {
                     });
             });
     }
-    #region Darg Froods
+    #region Drag Foods
     public void OnFoodHoverChildren(SpriteCollisionTriggerTool tool) {
         var hand = children[m_Index].transform.Find("slots/hand_l3");
 

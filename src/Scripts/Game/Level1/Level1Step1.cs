@@ -12,7 +12,7 @@ public class Level1Step1 : BaseStep
     public SpriteDrag flourSpriteDrager, yeastSpriteDrager, saltSpriteDrager, mixSpriteDrager;
     public PathCollect flourDragPath, yeastDragPath, saltDragPath, mixDragPath;
     public SpriteRenderer bowlFour, bowlYeast, bowlSalt;
-    int m_fourTime, m_yeastTime, m_saltTime, m_mixTime;
+    int m_flourTime, m_yeastTime, m_saltTime, m_mixTime;
     public ParticleSystem completeParticle;
     float m_MixPro;
     public SpriteRenderer mix1, mix2, mix3;
@@ -33,7 +33,7 @@ public class Level1Step1 : BaseStep
         mixSpriteDrager.enabled = false;
         bowlYeast.color = new Color(1, 1, 1, 0);
         bowlFour.transform.localScale = Vector3.zero;
-        m_fourTime = 0;
+        m_flourTime = 0;
         m_yeastTime = 0;
         m_saltTime = 0;
         m_mixTime = 0;
@@ -123,14 +123,14 @@ public class Level1Step1 : BaseStep
 
         flourSpriteDrager.dragTarget.GetChild(0).DOScale(0, 3);
         bowlFour.gameObject.SetActive(true);
-        bowlFour.transform.DOScale(1f / (2 - m_fourTime), 3);
+        bowlFour.transform.DOScale(1f / (2 - m_flourTime), 3);
         yield return new WaitForSeconds(1.5f);
         particle.Stop();
         yield return new WaitForSeconds(1);
         flourSpriteDrager.enabled = true;
         flourSpriteDrager.BackPosition();
-        m_fourTime++;
-        if (m_fourTime > 1)
+        m_flourTime++;
+        if (m_flourTime > 1)
         {
             AudioManager.Instance.PlaySoundEffect("CommVO/Great", 1, 0);
             Invoke(nameof(EnableYeastDrag), 0.5f);

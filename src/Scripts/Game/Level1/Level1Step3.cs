@@ -156,10 +156,10 @@ public class Level1Step3 : BaseStep
 			foreach (var item in bowlAllSprites) {
 				item.color = c;
 				if (!item.name.Equals ("FlourMix3")) {
-					float y = m_bowlSpritesPosX [i];
-					item.transform.SetLocalPosX (Mathf.Lerp (item.transform.localPosition.x, y, Time.deltaTime * 6f));
-					if (Mathf.Abs (y - item.transform.localPosition.x) < 0.01f) {
-						m_bowlSpritesPosX [i] = -y;
+					float x = m_bowlSpritesPosX [i];
+					item.transform.SetLocalPosX (Mathf.Lerp (item.transform.localPosition.x, x, Time.deltaTime * 6f));
+					if (Mathf.Abs (x - item.transform.localPosition.x) < 0.01f) {
+						m_bowlSpritesPosX [i] = -x;
 					}
 				}
 				i++;

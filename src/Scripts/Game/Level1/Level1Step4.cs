@@ -90,8 +90,8 @@ public class Level1Step4 : BaseStep
 				mySeq.Play ();
 			}
 		} else {
-			float spoon = Mathf.Sin (m_MixPro * 100) * 0.03f + 1f;
-			dough.transform.localScale = new Vector3 (spoon, spoon, 1f);
+			float scale = Mathf.Sin (m_MixPro * 100) * 0.03f + 1f;
+			dough.transform.localScale = new Vector3 (scale, scale, 1f);
 			float one = 1.0f / 6;
 			if (m_MixPro > one * 5) {
 				dough.url = "Level1/4/dough6.png";

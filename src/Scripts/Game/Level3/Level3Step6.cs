@@ -99,7 +99,7 @@ public class Level3Step6 : BaseStep
 
     void LoadBaked()
     {
-        var ress = new List<ResManager.Asset>();
+        var assets = new List<ResManager.Asset>();
         for (int i = 0; i < 5; i++)
         {
             string imgIndex = string.Empty;
@@ -116,11 +116,11 @@ public class Level3Step6 : BaseStep
                 imgIndex = "0";
 
             var assetName = "Level3/6/oven_mixture" + imgIndex + ".png";
-            ress.Add(new ResManager.Asset(assetName, ResManager.AssetType.Texture2D,
+            assets.Add(new ResManager.Asset(assetName, ResManager.AssetType.Texture2D,
                 ResManager.AssetPath.StreamingAssets));
         }
 
-        ResManager.Instance.LoadGroup(ress.ToArray(),
+        ResManager.Instance.LoadGroup(assets.ToArray(),
             (obj) =>
             {
                 for (int i = 0; i < 5; i++)

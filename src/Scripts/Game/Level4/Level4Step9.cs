@@ -199,9 +199,9 @@ public class Level4Step9 : BaseStep
         AudioManager.Instance.PlaySoundEffect("Sounds/Tools slide in and out");
         mixTool.gameObject.SetActive(true);
 
-        var sauceIndex = ((Level4GameController)gameController).selecteBottleName;
+        var sauceName = ((Level4GameController)gameController).selecteBottleName;
 
-        mix.GetComponent<DynamicAsset>().url = "Level3/7/" + sauceIndex + "/4.png";
+        mix.GetComponent<DynamicAsset>().url = "Level3/7/" + sauceName + "/4.png";
         mix.gameObject.SetActive(true);
         mix.GetComponent<SpriteRenderer>().color = new Color(1f, 1f, 1f, 0f);
 

@@ -17,13 +17,13 @@ public class Level5PageManager : BasePageManager
 
         Instance = this;
 
-        var l = new List<DynamicAsset>();
+        var assets = new List<DynamicAsset>();
         if (preloadDynamicAsset != null)
         {
-            l.AddRange(preloadDynamicAsset);
+            assets.AddRange(preloadDynamicAsset);
         }
-        l.AddRange(gameController.GetInitedDynamicAssets());
-        preloadDynamicAsset = l.ToArray();
+        assets.AddRange(gameController.GetInitedDynamicAssets());
+        preloadDynamicAsset = assets.ToArray();
     }
 
     protected override void Init()
@@ -41,8 +41,8 @@ public class Level5PageManager : BasePageManager
         }
         else
         {
-            var l = uiController.ShowSceneLock(sceneId);
-            l.removed = PlayGame;
+            var sceneLocked = uiController.ShowSceneLock(sceneId);
+            sceneLocked.removed = PlayGame;
         }
     }
 

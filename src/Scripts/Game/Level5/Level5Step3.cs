@@ -78,18 +78,18 @@ public class Level5Step3 : BaseStep
 		Vector3 posNotMax = Vector3.zero;
 		while (true)
 		{
-			Transform n = null;
+			Transform modul = null;
 			if (Random.value > 0.5f)
 			{
-				n = modul1;
+				modul = modul1;
 			}
 			else
 			{
-				n = modul2;
+				modul = modul2;
 			}
-			if (n.Find("Mix7").localScale.y < 1)
+			if (modul.Find("Mix7").localScale.y < 1)
 			{
-				posNotMax = n.position;
+				posNotMax = modul.position;
 				break;
 			}
 		}
@@ -99,15 +99,15 @@ public class Level5Step3 : BaseStep
 		spoon.OnBeginDragAction += obj =>
 		{
 			AudioManager.Instance.PlaySoundEffect("Sounds/Spoon ice cream");
-			Transform i = spoon.transform.Find("In");
-			if (!i.gameObject.activeSelf || i.transform.localScale.x == 0)
+			Transform spoonIn = spoon.transform.Find("In");
+			if (!spoonIn.gameObject.activeSelf || spoonIn.localScale.x == 0)
 			{
 				Transform t = bowl.Find("Mix7");
 				t.DOScale(t.localScale * 0.9f, 0.3f);
 				t.DOLocalMoveY(t.localPosition.y - 0.1f, 0.3f);
 			}
-			i.gameObject.SetActive(true);
-			i.localScale = Vector3.one;
+			spoonIn.gameObject.SetActive(true);
+			spoonIn.localScale = Vector3.one;
 		};
 	}
 
