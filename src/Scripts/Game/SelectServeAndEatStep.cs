@@ -51,7 +51,7 @@ public class SelectServeAndEatStep : BaseStep
         var dynamicAssets = GetComponentsInChildren<DynamicAsset>();
         if(dynamicAssets != null && dynamicAssets.Length > 0)
         {
-            DynamicAsset.Init(GetComponentsInChildren<DynamicAsset>(), () =>
+            DynamicAsset.Init(dynamicAssets, () =>
             {
                 StartCoroutine(Capture());
             });

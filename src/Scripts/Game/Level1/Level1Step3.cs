@@ -48,8 +48,8 @@ public class Level1Step3 : BaseStep
 		AudioManager.Instance.PlaySoundEffect("VO/Try automatic mixer", delay:0.2f);
 		mixTool1.transform.DOLocalMoveX(-1.41f, 0.7f).SetEase(Ease.OutCubic);
 		mixTool2.transform.DOLocalMoveX(1.54f, 0.7f).SetDelay(0.4f).SetEase(Ease.OutCubic).OnComplete(()=> {
-			mixTool1.transform.transform.DOScale(mixTool1.transform.localScale * 1.1f, 0.7f).SetEase(Ease.InOutSine).SetLoops(-1, LoopType.Yoyo);
-			mixTool2.transform.transform.DOScale(mixTool2.transform.localScale * 1.1f, 0.7f).SetEase(Ease.InOutSine).SetLoops(-1, LoopType.Yoyo);
+			mixTool1.transform.DOScale(mixTool1.transform.localScale * 1.1f, 0.7f).SetEase(Ease.InOutSine).SetLoops(-1, LoopType.Yoyo);
+			mixTool2.transform.DOScale(mixTool2.transform.localScale * 1.1f, 0.7f).SetEase(Ease.InOutSine).SetLoops(-1, LoopType.Yoyo);
 		});
 	}
 
@@ -84,7 +84,7 @@ public class Level1Step3 : BaseStep
 		Vector3 t = m_selectTool.transform.position;
 		if (m_selectTool == mixTool1)
 		{
-			mixTool2.transform.transform.position += Vector3.forward;
+			mixTool2.transform.position += Vector3.forward;
 			mixTool2.GetComponent<Collider2D>().enabled = false;
 			mixTool2.transform.DOMoveX(6f, 0.6f).SetEase(Ease.InCubic).SetDelay(1f).OnComplete(()=>{
 				mixTool2.gameObject.SetActive(false);
@@ -96,7 +96,7 @@ public class Level1Step3 : BaseStep
 		else
 		{
 			mixTool1.GetComponent<Collider2D>().enabled = false;
-			mixTool1.transform.transform.position += Vector3.forward;
+			mixTool1.transform.position += Vector3.forward;
 			mixTool1.transform.DOMoveX(6f, 0.6f).SetEase(Ease.InCubic).SetDelay(1f).OnComplete(()=>{
 				mixTool1.gameObject.SetActive(false);
 			});

@@ -42,7 +42,7 @@ public class Level1Step4 : BaseStep
 			gameController.ShowDragTip (stickTipPath.worldPath);
 			stickDragTool.enabled = true;
 			stickDragTool.GetComponent<Collider2D>().enabled = true;
-			stickDragTool.transform.transform.DOScale (stickDragTool.transform.localScale * 1.1f, 0.7f).SetEase (Ease.InOutSine).SetLoops (-1, LoopType.Yoyo);
+			stickDragTool.transform.DOScale (stickDragTool.transform.localScale * 1.1f, 0.7f).SetEase (Ease.InOutSine).SetLoops (-1, LoopType.Yoyo);
 			uiController.proBar.Show ();
 		});
 	}

@@ -48,8 +48,7 @@ public class Level1Step8 : BaseStep
         yield return pageView.DOAnchorPosX(0, 2).SetEase(Ease.OutCubic).WaitForCompletion();
 
         AudioManager.Instance.PlaySoundEffect("Sounds/Tools slide in and out");
-        var tween = spoonDragerTool.transform.DOLocalMoveX(1.49f, 0.7f).SetEase(Ease.OutCubic).WaitForCompletion();
-        yield return tween;
+        yield return spoonDragerTool.transform.DOLocalMoveX(1.49f, 0.7f).SetEase(Ease.OutCubic).WaitForCompletion();
 
         EnableSpoon();
     }

@@ -156,7 +156,7 @@ public class Level2Step7 : BaseStep
 
     mixTool.enabled = true;
     mixTool.GetComponent<Collider2D>().enabled = true;
-    mixTool.transform.transform.DOScale(mixTool.transform.localScale * 0.9f, 0.7f).SetEase(Ease.InOutSine).SetLoops(-1, LoopType.Yoyo);
+    mixTool.transform.DOScale(mixTool.transform.localScale * 0.9f, 0.7f).SetEase(Ease.InOutSine).SetLoops(-1, LoopType.Yoyo);
 
     mixTool.OnBeginDragAction += (obj) =>
     {

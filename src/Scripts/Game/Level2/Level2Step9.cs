@@ -45,7 +45,7 @@ public class Level2Step9 : BaseStep
   {
     base.Clear(onCleared);
 
-    decoraBar.GetComponent<RectTransform>().DOAnchorPosY(-254, 0.6f).SetEase(Ease.InCubic).OnComplete(() =>
+    decoraBar.DOAnchorPosY(-254, 0.6f).SetEase(Ease.InCubic).OnComplete(() =>
     {
       decoraBar.gameObject.SetActive(false);
 

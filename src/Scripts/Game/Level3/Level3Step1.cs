@@ -120,7 +120,7 @@ public class Level3Step1 : BaseStep
 		pos.y += 0.5f;
 		pos.x += 0.4f;
 		pos.z = tool.drag.dragTarget.position.z;
-		Sequence seq = DG.Tweening.DOTween.Sequence();
+		Sequence seq = DOTween.Sequence();
 		seq.Append(tool.drag.dragTarget.DOMove(pos, 0.5f));
 		seq.Append(tool.drag.dragTarget.DOLocalRotate(new Vector3(0,0,45), 0.3f));
 		seq.AppendCallback(() =>
@@ -174,7 +174,7 @@ public class Level3Step1 : BaseStep
 		pos.z = -1;
 		ParticleSystem partile = saltSpriteDrager.dragTarget.GetComponentInChildren<ParticleSystem>();
 		partile.Play();
-		Sequence seq = DG.Tweening.DOTween.Sequence();
+		Sequence seq = DOTween.Sequence();
 		seq.Append(saltSpriteDrager.dragTarget.DOMove(pos, 0.5f));
         seq.AppendInterval(0.3f);
         seq.AppendCallback(() =>

@@ -76,7 +76,7 @@ public class Level3Step7 : BaseStep
     IEnumerator ShowJamList()
     {
         //init list
-        (jamAndSauceList.transform.Find("ScrollView/Content/View").transform as RectTransform).SetAnchoredPosX(-1500f);
+        (jamAndSauceList.Find("ScrollView/Content/View") as RectTransform).SetAnchoredPosX(-1500f);
         jamAndSauceList.gameObject.SetActive(true);
 
         yield return new WaitForSeconds(0.1f);
@@ -86,7 +86,7 @@ public class Level3Step7 : BaseStep
 
         //滑動選項
         AudioManager.Instance.PlaySoundEffect("Sounds/Slide the sight");
-        yield return (jamAndSauceList.transform.Find("ScrollView/Content/View").transform as RectTransform).DOAnchorPosX(0, 1.0f).SetEase(Ease.OutCubic).WaitForCompletion();
+        yield return (jamAndSauceList.Find("ScrollView/Content/View") as RectTransform).DOAnchorPosX(0, 1.0f).SetEase(Ease.OutCubic).WaitForCompletion();
         jamAndSauceList.GetComponent<GraphicRaycaster>().enabled = true;
 
         foreach (IconButton ico in jamAndSauceList.GetComponentsInChildren<IconButton>())
@@ -114,7 +114,7 @@ public class Level3Step7 : BaseStep
         }
 
 
-        if (icon.name.ToString().IndexOf("jam") > -1) //jam
+        if (icon.name.IndexOf("jam") > -1) //jam
             SelectJam(icon);
         else//sauce
             SelectSauce(icon);

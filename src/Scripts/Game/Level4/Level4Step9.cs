@@ -6,7 +6,7 @@ using System;
 public class Level4Step9 : BaseStep
 {
     [Space(5)]
-    public new ParticleSystem completeParticle;
+    public ParticleSystem completeParticle;
     public Transform bowl;
     public SpriteDrag griddleSpriteDrag;
     public PathCollect griddlePath;
