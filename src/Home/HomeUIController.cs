@@ -78,7 +78,7 @@ public class HomeUIController : MonoBehaviour
     {
         if (SceneLoading.current == null && Input.GetKeyDown(KeyCode.Escape) && GameTipPopUp.Instance == null)
         {
-            GameTipPopUp.ShowGameTip("exit", true, (result) =>
+            GameTipPopUp.ShowGameTip(GameTipPopUp.EXIT, true, (result) =>
             {
                 if (result)
                 {

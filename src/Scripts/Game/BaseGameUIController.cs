@@ -35,7 +35,7 @@ public class BaseGameUIController : MonoBehaviour
         {
             if (ScenLockedController.Instance == null)
             {
-                GameTipPopUp.ShowGameTip("start_over", true, delegate (bool flag)
+                GameTipPopUp.ShowGameTip(GameTipPopUp.START_OVER, true, delegate (bool flag)
                 {
                     if (flag)
                     {
