@@ -84,7 +84,7 @@ public class ServeStep : BaseStep {
                     black.localScale = Vector3.one * 10;
                     black.localPosition = Vector3.zero;
                     black.SetLocalPosZ(.0001f);
-                    face.transform.parent.GetComponent<SpriteMask2>().maskRenderer.Add(black.GetComponent<Renderer>());
+                    mask.maskRenderer.Add(black.GetComponent<Renderer>());
                 }
 
 
